@@ -47,11 +47,21 @@ namespace Tests
         /// <summary>The main window as Program makes it, set to this line's port.</summary>
         public AdjustorRZMainForm OpenAdjustor(bool api)
         {
+            UseFormsContext();
             AdjustorRZMainForm form = new AdjustorRZMainForm();
             form.Show();
             Find<ComboBox>(form, "portComboBox").Text = Port;
             Find<CheckBox>(form, "apiCheckBox").Checked = api;
             return form;
+        }
+
+        /// <summary>
+        /// Installs the context that Application.Run gives the programs, so that a controller's
+        /// completion comes back to this thread as it does there.
+        /// </summary>
+        public static void UseFormsContext()
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         }
 
         /// <summary>Clicks the button and waits until it is enabled again; returns the status.</summary>

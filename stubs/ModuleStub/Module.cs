@@ -56,8 +56,11 @@ namespace ModuleStub
             module.Serve(new FileStream(args[0], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1));
         }
 
-        /// <summary>Serves each client of a loopback TCP port in turn, on a background thread.</summary>
-        public void Listen(int port)
+        /// <summary>
+        /// Serves each client of a loopback TCP port in turn, on a background thread; returns the
+        /// port (0 picks a free one).
+        /// </summary>
+        public int Listen(int port)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
@@ -67,6 +70,7 @@ namespace ModuleStub
                     using (TcpClient client = listener.AcceptTcpClient())
                         Serve(client.GetStream());
             }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
         /// <summary>Answers what arrives on the stream until it ends.</summary>

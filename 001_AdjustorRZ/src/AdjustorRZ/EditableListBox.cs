@@ -108,6 +108,9 @@ namespace AdjustorRZ
         /// </summary>
         private void editNetResTextBox_LostFocus(object sender, EventArgs e)
         {
+            // Mono keeps the focus on the box once Enter has hidden it, so a later focus loss
+            // must not write into whatever item is selected by then.
+            if (!editNetResTextBox.Visible) return;
             ((EditableListBoxItem)SelectedItem).Text = editNetResTextBox.Text;
             // Redraws the item so the list shows the new label.
             RefreshItem(SelectedIndex);
