@@ -34,6 +34,17 @@ namespace FSXBConf
     }
 
     /// <summary>
+    /// One routing table row: the device's name, its 64-bit serial and the two byte columns.
+    /// </summary>
+    public struct RoutingRowStruct
+    {
+        public string ni;
+        public ulong c1;
+        public byte c2;
+        public byte c3;
+    }
+
+    /// <summary>
     /// Edits one device's description, speed, mode, repeat period and a fixed 32-row routing table;
     /// rows are never added or removed after construction.
     /// </summary>

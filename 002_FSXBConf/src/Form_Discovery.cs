@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using ZigBeeController;
-using AC.CustomControls.Con;
+using PCConnection;
 
 namespace FSXBConf
 {
@@ -84,19 +84,18 @@ namespace FSXBConf
                         atController.RunWorkerCompleted +=
                             new EventHandler<System.ComponentModel.RunWorkerCompletedEventArgs>
 							(atController_RunWorkerCompleted);
-                        atController.responseTimeWait = 1 * sec;
+                        atController._atResTimeWait = 1 * sec;
 						atController.Connection = con;
 
                         label_Notification.Text = "Переход в командный режим";
-						atController.SetRequestCollection(new string[] { "BP" },
-                            new string[] { "" });
-						atController.Start(ZBController.WorkerAction.Execute);
+						atController._atRead = new string[] { "BP" };
+						atController.Start(ZBController.WorkerAction.ReadParameters);
                     } break;
                 case 2:
                     { // Read SN
 						// Step 2 reopens the port at a fixed 9600 after command mode, whatever
 						// speed the original connection used.
-						ComConConfig newConf = con.PortConfig;
+						COMConConfig newConf = con.PortConfig;
 						newConf.baudrate = 9600;
 						con = new ComCon(newConf);
 
@@ -107,13 +106,12 @@ namespace FSXBConf
 						apiController.RunWorkerCompleted +=
 							new EventHandler<System.ComponentModel.RunWorkerCompletedEventArgs>
 							(apiController_RunWorkerCompleted);
-						apiController.responseTimeWait = 4 * sec;
+						apiController._atResTimeWait = 4 * sec;
 						apiController.Connection = con;
 
 						label_Notification.Text = "Чтение параметров модема";
-						apiController.SetRequestCollection(new string[] { "SH", "SL" },
-							new string[] { "", "" });
-						apiController.Start(ZBController.WorkerAction.Execute);
+						apiController._atRead = new string[] { "SH", "SL" };
+						apiController.Start(ZBController.WorkerAction.ReadParameters);
 					} break;
                 case 3:
                     // Reached after discovery finishes; ends the run and shows the power-cycle
@@ -128,16 +126,16 @@ namespace FSXBConf
         {
             ATZBController workerSender = (ATZBController)sender;
             // An empty LastError means success; any text stops the run and stays on screen.
-            label_Notification.Text = workerSender.LastError;
+            label_Notification.Text = workerSender.lastError;
             if (label_Notification.Text.Length != 0)
             {
                 StopDiscovery();
                 return;
             }
 
-			PairAtValue[] pav = workerSender.ResponseCollection;
-            if (pav[0].command == "BP")
-                if (pav[0].status == "OK")
+			Dictionary<string, string> pav = workerSender._atReadCollection;
+            if (pav.ContainsKey("BP"))
+                if (pav["BP"] == "OK")
 				{
 					// Pause before step 2 opens a new connection.
 					System.Threading.Thread.Sleep(800);
@@ -149,9 +147,9 @@ namespace FSXBConf
         private void apiController_ResponseReceived(object sender,
             ResponseReceivedEventArgs arg)
         {
-			if (arg.pav.command.ToUpper() == "ND")
+			if (arg.cmd.ToUpper() == "ND")
             {
-                string value = arg.pav.value;
+                string value = arg.value;
                 // Each discovery reply is split on carriage returns; fields 1 and 2 are the serial
                 // halves, combined the same way as in the routing panel.
                 string[] di = value.Split('\r');
@@ -175,7 +173,7 @@ namespace FSXBConf
             System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
 			APIZBController workerSender = (APIZBController)sender;
-			label_Notification.Text = workerSender.LastError;
+			label_Notification.Text = workerSender.lastError;
 			if (label_Notification.Text.Length != 0)
 			{
 				StopDiscovery();
@@ -185,10 +183,10 @@ namespace FSXBConf
 			{
 				case 0: // read serial number
 					{
-						PairAtValue[] pav = workerSender.ResponseCollection;
-						ulong sn = (ulong)UInt32.Parse(pav[0].value,
+						Dictionary<string, string> pav = workerSender._atReadCollection;
+						ulong sn = (ulong)UInt32.Parse(pav["SH"],
 							System.Globalization.NumberStyles.HexNumber) << 32;
-						sn += UInt32.Parse(pav[1].value,
+						sn += UInt32.Parse(pav["SL"],
 							System.Globalization.NumberStyles.HexNumber);
 						// Set before ND is sent, since apiController_ResponseReceived uses this
 						// list for each reply.
@@ -196,12 +194,11 @@ namespace FSXBConf
 
 						// Discovery
 						label_Notification.Text = "Обнаружение";
-						workerSender.SetRequestCollection(new string[] { "ND" },
-							new string[] { "" });
+						workerSender._atRead = new string[] { "ND" };
 
 						// The same controller and connection are reused for discovery; its
 						// completion comes back here with discoveryState 1.
-						workerSender.Start(ZBController.WorkerAction.Execute);
+						workerSender.Start(ZBController.WorkerAction.ReadParameters);
 						discoveryState = 1;
 					}break;
 				case 1: // discovery completed

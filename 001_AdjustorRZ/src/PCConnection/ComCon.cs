@@ -39,6 +39,14 @@ namespace PCConnection
         }
 
         /// <summary>
+        /// The settings this connection was made with.
+        /// </summary>
+        public COMConConfig PortConfig
+        {
+            get { return config; }
+        }
+
+        /// <summary>
         /// シリアルポートを開く
         /// </summary>
         public override bool Open()

@@ -6,7 +6,7 @@ using PCConnection;
 
 namespace ZigBeeController
 {
-    class ATZBController : ZBController
+    public class ATZBController : ZBController
     {
         public override event EventHandler<ResponseReceivedEventArgs> ResponseReceived;
 
