@@ -75,6 +75,13 @@ namespace Tests
             return Find<Label>(form, "statusLabel").Text;
         }
 
+        /// <summary>Raises a control's event as the user's action would, through its On... method.</summary>
+        public static void Raise(Control control, string method, EventArgs args)
+        {
+            control.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { args.GetType() }, null)
+                .Invoke(control, new object[] { args });
+        }
+
         /// <summary>Pumps the message loop until the condition holds, for at most 60 s.</summary>
         public static void PumpUntil(Func<bool> done)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AdjustorRZ;
@@ -36,12 +35,6 @@ namespace Tests
             NetworkRestore entry = new NetworkRestore { label = label };
             entry.set.OP = op; entry.set.OI = oi; entry.set.CH = ch; entry.set.ZS = zs;
             return entry;
-        }
-
-        private static void Raise(Control control, string method, EventArgs args)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { args.GetType() }, null)
-                .Invoke(control, new object[] { args });
         }
 
         [Theory]

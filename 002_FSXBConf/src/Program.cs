@@ -1,0 +1,20 @@
+using System;
+using System.Windows.Forms;
+
+
+namespace FSXBConf
+{
+    static class Program
+    {
+        /// <summary>
+        /// Главная точка входа приложения.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new Form_Main());
+        }
+    }
+}
