@@ -125,7 +125,7 @@ namespace FSXBConf
 			System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             ATZBController workerSender = (ATZBController)sender;
-            // An empty LastError means success; any text stops the run and stays on screen.
+            // An empty lastError means success; any text stops the run and stays on screen.
             label_Notification.Text = workerSender.lastError;
             if (label_Notification.Text.Length != 0)
             {
