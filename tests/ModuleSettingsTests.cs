@@ -52,6 +52,7 @@ namespace Tests
                 Find<CheckBox>(form, "nicvIn1CheckBox").Checked = true;
                 Find<CheckBox>(form, "nicvIn2CheckBox").Checked = true;
                 Find<TextBox>(form, "nvpvTextBox").Text = "512";
+                Find<ComboBox>(form, "stopBitsComboBox").SelectedIndex = 1; // 1,5
 
                 Assert.Equal("Готово", Click(form, "writeButton"));
 

@@ -164,6 +164,8 @@ namespace ModuleStub
                     v.AddRange(BigEndian(Profile, 2)); v.AddRange(BigEndian(Manufacturer, 2));
                     Send(stream, Reply(id, cmd, 0, v.ToArray()));
                 }
+                // A reply with no value ends the list, as the lone CR does in AT mode.
+                Send(stream, Reply(id, cmd, 0, new byte[0]));
                 return;
             }
             byte[] value = new byte[0];

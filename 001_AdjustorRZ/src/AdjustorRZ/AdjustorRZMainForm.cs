@@ -947,7 +947,8 @@ namespace AdjustorRZ
             cOMConConfig.baudrate = int.Parse(baudrateComboBox.Text); // скорость обмена
             cOMConConfig.dataBits = byte.Parse(dataBitsComboBox.Text); // количество бит данных
             cOMConConfig.parity = (byte)parityComboBox.SelectedIndex; // контроль четности
-            cOMConConfig.stopBits = byte.Parse(stopBitsComboBox.Text); // количество стоп-битов
+            // "1,5" is no whole number: it is StopBits.OnePointFive; "1" and "2" equal their StopBits values.
+            cOMConConfig.stopBits = stopBitsComboBox.SelectedIndex == 1 ? (byte)System.IO.Ports.StopBits.OnePointFive : byte.Parse(stopBitsComboBox.Text); // количество стоп-битов
             cOMConConfig.handshake = (byte)flowControlComboBox.SelectedIndex; // управление потоком данных
             Connection cOMCon = new ComCon(cOMConConfig);
             return cOMCon;

@@ -114,12 +114,13 @@ namespace PCConnection
             }
 
             // Returns null rather than an empty array when nothing is waiting. Callers poll for
-            // null.
+            // null. Read may return fewer bytes than BytesToRead counted, so the array is cut to
+            // what it stored.
             byte[] bytes = null;
             if (serial.BytesToRead != 0)
             {
                 bytes = new byte[serial.BytesToRead];
-                serial.Read(bytes, 0, bytes.Length);
+                Array.Resize(ref bytes, serial.Read(bytes, 0, bytes.Length));
             }
             return bytes;
         }

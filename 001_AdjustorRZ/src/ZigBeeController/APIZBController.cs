@@ -49,7 +49,7 @@ namespace ZigBeeController
             byte[] buff = pack.BuildFrame08(1, cmd.ToCharArray(), paramHexArr);
             if (buff == null)
             {
-                new Exception(ZBController.logicError);
+                throw new Exception(ZBController.logicError);
             }
 
             // 送信
@@ -76,8 +76,8 @@ namespace ZigBeeController
                     string outCmd = null;
                     var pp = ResponseToString(p, out outCmd);
                     
-                    // Replies to other commands are dropped.
-                    if (outCmd == cmd)
+                    // Replies to other commands, and an ND reply that holds no node, are dropped.
+                    if (outCmd == cmd && (pp.Length != 0 || outCmd != "ND"))
                     { 
                         cmdList.Add(pp);
 
@@ -131,7 +131,7 @@ namespace ZigBeeController
 
             // 0x88 at index 3 marks a command response frame. Any other frame yields "" for both
             // the value and resCmd. The command name is at bytes 5-6, and the value runs from byte
-            // 8 up to but not including the last byte.
+            // 8 up to but not including the last byte. An empty value, ND's included, yields "".
             if (resBytes[3] == 0x88)
             {
                 byte[] valBytes = new byte[resBytes.Length - 9];
@@ -143,7 +143,7 @@ namespace ZigBeeController
                 {
                     resValStr = Encoding.ASCII.GetString(valBytes);
                 }
-                else if (resCmd == "ND")
+                else if (resCmd == "ND" && valBytes.Length != 0)
                 {
                     resValStr = NodeDiscoverToString(valBytes);
                 }
