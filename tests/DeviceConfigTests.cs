@@ -60,6 +60,10 @@ namespace Tests
                 var reopenedRows = Find<ListView>(reopened, "listView_Routing");
                 for (int i = 0; i < 32; i++)
                     Assert.Equal(Row(rows, i), Row(reopenedRows, i));
+
+                // A file of two devices opens as the last one, its rows included.
+                ConfigSL.SaveAs(path, new[] { new DeviceConfigStruct(32), panel.GetCurrentDeviceConfig() });
+                Assert.Equal(0x0013A20040A1B2C4UL, ConfigSL.Load(path).routingTable[3].c1);
             }
         }
 
@@ -96,6 +100,14 @@ namespace Tests
                 Assert.Equal(new[] { "ROUTER1", "END1" }, items.Select(i => i.Text).ToArray());
                 Assert.Equal("MY: 1a2b\r\nSH: 0013a200\r\nSL: 40a1b2c4\r\nNI: ROUTER1\r\nPARENT_NETWORK ADDRESS: fffe\r\n" +
                     "DEVICE_TYPE: 01\r\nSTATUS: 00\r\nPROFILE_ID: c105\r\nMANUFACTURER_ID: 101e\r\n", items[0].ToolTipText);
+
+                // A window closed while the modem enters command mode goes no further.
+                module.Received.Clear();
+                Find<Button>(form, "button_Discovery").PerformClick();
+                form.OwnedForms.Last().Close();
+                DateTime end = DateTime.Now.AddSeconds(5);
+                PumpUntil(() => DateTime.Now > end || module.Received.Count > 2);
+                Assert.Equal(new[] { "BP", "CN" }, module.Received);
             }
         }
 
@@ -124,6 +136,12 @@ namespace Tests
                 rows.Items[2].SubItems[3].Text = "7F";
                 Point drop = rows.PointToScreen(Centre(rows.Items[2].Bounds));
                 Raise(rows, "OnDragDrop", new DragEventArgs(new DataObject(device), 0, drop.X, drop.Y, DragDropEffects.Move, DragDropEffects.Move));
+                Assert.Equal(new[] { "02", "ROUTER1", "0013A20040A1B2C4", "00", "00" }, Row(rows, 2));
+
+                // Other data, or a drop where no row is, changes nothing.
+                Raise(rows, "OnDragDrop", new DragEventArgs(new DataObject("END1"), 0, drop.X, drop.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+                Point noRow = rows.PointToScreen(new Point(2, 2));
+                Raise(rows, "OnDragDrop", new DragEventArgs(new DataObject(device), 0, noRow.X, noRow.Y, DragDropEffects.Move, DragDropEffects.Move));
                 Assert.Equal(new[] { "02", "ROUTER1", "0013A20040A1B2C4", "00", "00" }, Row(rows, 2));
             }
         }

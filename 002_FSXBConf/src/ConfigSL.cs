@@ -9,12 +9,12 @@ namespace FSXBConf
     {
         /// <summary>
         /// Reads back one device's settings. Every device element in the file writes into the same
-        /// struct, so later devices overwrite earlier ones.
+        /// struct, from its first row on, so later devices overwrite earlier ones.
         /// </summary>
         public static DeviceConfigStruct Load(string path)
         {
             XmlTextReader xmlReader = null;
-            // The table has room for 32 rows, so a file with more than 32 row elements overflows
+            // The table has room for 32 rows, so a device with more than 32 row elements overflows
             // it and loading stops there.
             DeviceConfigStruct devConfig=new DeviceConfigStruct(32);
             int row = -1;
@@ -35,6 +35,7 @@ namespace FSXBConf
                                 // so it has to stay the same in both places or descriptions won't
                                 // round-trip.
                                 devConfig.description = xmlReader.GetAttribute("desctiption");
+                                row = -1;
                                 break;
                             case "bd":
                                 // Values are stored as bare hex with no prefix, like "1F", which

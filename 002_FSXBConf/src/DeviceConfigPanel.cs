@@ -157,6 +157,8 @@ namespace FSXBConf
             Point p = listView_Routing.PointToClient(new Point(e.X, e.Y));
             ListViewItem lvi = listView_Routing.GetItemAt(p.X, p.Y);
             DescoveryDeviceListItem dclvi = (DescoveryDeviceListItem)e.Data.GetData(typeof(DescoveryDeviceListItem));
+            // A drop where no row is, or of anything but a found device, changes nothing.
+            if (lvi == null || dclvi == null) return;
 
             // Field 3 of the dropped device info goes to the name column; fields 1 and 2 are the
             // high and low halves of the serial.
@@ -203,7 +205,7 @@ namespace FSXBConf
             // The cell bounds are relative to the list's client area; adding the list's position
             // and border moves the editor into this panel's coordinates so it covers the cell.
             int marginLeft = borderWidth + listView_Routing.Left + hi.SubItem.Bounds.Left;
-            int marginTop = listView_Routing.Top + hi.SubItem.Bounds.Top;
+            int marginTop = borderWidth + listView_Routing.Top + hi.SubItem.Bounds.Top;
 
             this.editedColumnNumber = 0;
             while (this.editedColumnNumber < hi.Item.SubItems.Count)

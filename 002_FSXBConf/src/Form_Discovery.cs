@@ -124,6 +124,8 @@ namespace FSXBConf
         private void atController_RunWorkerCompleted(object sender,
 			System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            // A run stopped by closing the form ends here, not in a new step.
+            if (next == 0) return;
             ATZBController workerSender = (ATZBController)sender;
             // An empty lastError means success; any text stops the run and stays on screen.
             label_Notification.Text = workerSender.lastError;
@@ -172,6 +174,7 @@ namespace FSXBConf
         private void apiController_RunWorkerCompleted(object sender,
             System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+			if (next == 0) return;
 			APIZBController workerSender = (APIZBController)sender;
 			label_Notification.Text = workerSender.lastError;
 			if (label_Notification.Text.Length != 0)
