@@ -62,6 +62,16 @@ namespace Tests
         public static void UseFormsContext()
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            // Mono's context posts through one static control, made on the thread that first used
+            // the class; xunit may run a later test on another thread, so it is made anew here.
+            var shared = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            if (shared != null)
+            {
+                Control control = new Control();
+                control.CreateControl();
+                shared.SetValue(null, control);
+            }
         }
 
         /// <summary>Clicks the button and waits until it is enabled again; returns the status.</summary>
