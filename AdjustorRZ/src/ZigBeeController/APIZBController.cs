@@ -169,7 +169,6 @@ namespace ZigBeeController
         protected string NodeDiscoverToString(byte[] resBytes)
         {
             StringBuilder res = new StringBuilder();
-            byte[] valBytes2 = (byte[])resBytes.Clone();
             int position = 0;
             for (int i = position; position < i + 2; ++position) // 2バイト
             {
@@ -187,7 +186,7 @@ namespace ZigBeeController
             }
             res.Append("\r");
             // Reads text up to the zero byte. The ++position below skips that terminator.
-            for (; valBytes2[position] != 0; ++position)// 任意バイト Node Identifier
+            for (; resBytes[position] != 0; ++position)// 任意バイト Node Identifier
             {
                 res.Append((char)resBytes[position]);
             }

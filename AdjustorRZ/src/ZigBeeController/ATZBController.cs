@@ -51,7 +51,7 @@ namespace ZigBeeController
 
             byte[] buff1 = Encoding.ASCII.GetBytes(buff);
             connection.Write(buff1, 0, buff1.Length);
-            bool isNetLoopDetection = (cmd == "ND");
+            bool isNodeDiscovery = (cmd == "ND");
             int waitScale = waitTime;
             while (waitScale > 0 && !stopWaitFlag)
             {
@@ -68,18 +68,18 @@ namespace ZigBeeController
                     resByteBuff.Add(resBytes[i]);
                     // A normal reply ends at one CR. ND node blocks end with two CRs in a row.
                     // Each block is emitted, and the wait restarts at the full waitTime.
-                    if (isNetLoopDetection && resByteBuff.Count > 1
+                    if (isNodeDiscovery && resByteBuff.Count > 1
                         && resByteBuff[resByteBuff.Count - 1] == 0x0d && resByteBuff[resByteBuff.Count - 2] == 0x0d ||
-                        (!isNetLoopDetection && resByteBuff[resByteBuff.Count - 1] == 0x0d))
+                        (!isNodeDiscovery && resByteBuff[resByteBuff.Count - 1] == 0x0d))
                     {
                         // Strips the trailing CR or CR pair. E.g. "OK\r" gives "OK".
-                        int r = resByteBuff.Count - (isNetLoopDetection ? 2 : 1);
+                        int r = resByteBuff.Count - (isNodeDiscovery ? 2 : 1);
                         var resStr = Encoding.ASCII.GetString(resByteBuff.ToArray()).Remove(r);
 
                         cmdList.Add(resStr);
                         RaiseEvent(ResponseReceived, new ResponseReceivedEventArgs(cmd, resStr));
 
-                        if (isNetLoopDetection)
+                        if (isNodeDiscovery)
                         {
                             waitScale = waitTime;
                             resByteBuff.Clear();
@@ -88,8 +88,8 @@ namespace ZigBeeController
                     }
                     // A lone CR at the start of the buffer ends the ND list. For other commands,
                     // the first full line ends the call.
-                    if ((isNetLoopDetection && resByteBuff.Count == 1 && resByteBuff[0] == 0x0d) ||
-                        (!isNetLoopDetection && resByteBuff[resByteBuff.Count - 1] == 0x0d))
+                    if ((isNodeDiscovery && resByteBuff.Count == 1 && resByteBuff[0] == 0x0d) ||
+                        (!isNodeDiscovery && resByteBuff[resByteBuff.Count - 1] == 0x0d))
                     {
                         // Any bytes left in this chunk after the end are discarded.
                         waitScale = 0;

@@ -179,19 +179,19 @@ namespace ZigBeeController
             firmwareVer = (UInt16)((firmwareVer & 0xE00) >> 8);
 
             if (firmwareVer == 0)
-                return (byte)0;
+                return 0;
 
             else if (firmwareVer == 0x2)
-                return (byte)1;
+                return 1;
 
             else if (firmwareVer == 0x8)
-                return (byte)2;
+                return 2;
 
             else if (firmwareVer == 0x6)
-                return (byte)3;
+                return 3;
 
             else
-                return (byte)4;
+                return 4;
         }
 
         public Connection Connection
