@@ -942,16 +942,15 @@ namespace AdjustorRZ
         #region GetConnection
         private Connection GetConnection()
         {
-            COMConConfig cOMConConfig;
-            cOMConConfig.port = portComboBox.Text; // порт
-            cOMConConfig.baudrate = int.Parse(baudrateComboBox.Text); // скорость обмена
-            cOMConConfig.dataBits = byte.Parse(dataBitsComboBox.Text); // количество бит данных
-            cOMConConfig.parity = (byte)parityComboBox.SelectedIndex; // контроль четности
+            COMConConfig comConConfig;
+            comConConfig.port = portComboBox.Text; // порт
+            comConConfig.baudrate = int.Parse(baudrateComboBox.Text); // скорость обмена
+            comConConfig.dataBits = byte.Parse(dataBitsComboBox.Text); // количество бит данных
+            comConConfig.parity = (byte)parityComboBox.SelectedIndex; // контроль четности
             // "1,5" is no whole number: it is StopBits.OnePointFive; "1" and "2" equal their StopBits values.
-            cOMConConfig.stopBits = stopBitsComboBox.SelectedIndex == 1 ? (byte)System.IO.Ports.StopBits.OnePointFive : byte.Parse(stopBitsComboBox.Text); // количество стоп-битов
-            cOMConConfig.handshake = (byte)flowControlComboBox.SelectedIndex; // управление потоком данных
-            Connection cOMCon = new ComCon(cOMConConfig);
-            return cOMCon;
+            comConConfig.stopBits = stopBitsComboBox.SelectedIndex == 1 ? (byte)System.IO.Ports.StopBits.OnePointFive : byte.Parse(stopBitsComboBox.Text); // количество стоп-битов
+            comConConfig.handshake = (byte)flowControlComboBox.SelectedIndex; // управление потоком данных
+            return new ComCon(comConConfig);
         }
 
         private ZBController GetZigBeeController()
@@ -983,9 +982,9 @@ namespace AdjustorRZ
         private void readButton_Click(object sender, EventArgs e)
         {
             DisableConnectionDependentControls();
-            Connection cOMCon = GetConnection();
+            Connection comCon = GetConnection();
             ZBController zbcon = GetZigBeeController();
-            zbcon.Connection = cOMCon;
+            zbcon.Connection = comCon;
             zbcon.RunWorkerCompleted += zbController_ReadParameters_RunWorkerCompleted;
             zbcon._atRead = new string[] { "ID", "SC", "OP", "OI", "CH", "BD", "NB", "SB", "D2", "D3", "IC", "V+", "VR", "%V", "TP" };
             zbcon.Start(ZBController.WorkerAction.ReadParameters);
@@ -1106,9 +1105,9 @@ namespace AdjustorRZ
         private void writeButton_Click(object sender, EventArgs e)
         {
             DisableConnectionDependentControls();
-            Connection cOMCon = GetConnection();
+            Connection comCon = GetConnection();
             ZBController zbcon = GetZigBeeController();
-            zbcon.Connection = cOMCon;
+            zbcon.Connection = comCon;
             zbcon.RunWorkerCompleted += zbController_WriteParameters_RunWorkerCompleted;
             // WR comes last with an empty value, so it is sent only after all the other settings.
             // atVariables and atValues are paired by index.
@@ -1154,9 +1153,9 @@ namespace AdjustorRZ
         {
             DisableConnectionDependentControls();
             deviceListView.Items.Clear();
-            Connection cOMCon = GetConnection();
+            Connection comCon = GetConnection();
             ZBController zbcon = GetZigBeeController();
-            zbcon.Connection = cOMCon;
+            zbcon.Connection = comCon;
             zbcon.RunWorkerCompleted += zbController_Descover_RunWorkerCompleted;
             zbcon.ResponseReceived += zbController_Descover_ResponseReceived;
             // restorePhase is shared with the restore chain. The two chains cannot overlap because
@@ -1209,7 +1208,7 @@ namespace AdjustorRZ
                     string[] itemText = new string[] {
                         (zbController._atReadCollection["SH"] + zbController._atReadCollection["SL"]).PadLeft(16, '0'),
                         zbController._atReadCollection["NI"],
-                        deviceTypes[(int)ZBController.GetDeviceTypeByVR(ushort.Parse(zbController._atReadCollection["VR"], System.Globalization.NumberStyles.AllowHexSpecifier))],
+                        deviceTypes[ZBController.GetDeviceTypeByVR(ushort.Parse(zbController._atReadCollection["VR"], System.Globalization.NumberStyles.AllowHexSpecifier))],
                         zbController._atReadCollection["MY"].PadLeft(4, '0')};
                     listViewItem = new ListViewItem(itemText);
                     listViewItem.ForeColor = Color.Blue;
@@ -1261,9 +1260,9 @@ namespace AdjustorRZ
         private void insertNetworButton_Click(object sender, EventArgs e)
         {
             DisableConnectionDependentControls();
-            Connection cOMCon = GetConnection();
+            Connection comCon = GetConnection();
             ZBController zbcon = GetZigBeeController();
-            zbcon.Connection = cOMCon;
+            zbcon.Connection = comCon;
             zbcon.RunWorkerCompleted += zbController_InsertNetwor_RunWorkerCompleted;
             zbcon._atRead = new string[] { "OP", "OI", "CH", "ZS" };
             zbcon.Start(ZBController.WorkerAction.ReadParameters);
@@ -1324,9 +1323,9 @@ namespace AdjustorRZ
             if (nrlbItem == null) return;
             curNetworkRestore = nrlbItem.networkRestore;
             DisableConnectionDependentControls();
-            Connection cOMCon = GetConnection();
+            Connection comCon = GetConnection();
             ZBController zbcon = GetZigBeeController();
-            zbcon.Connection = cOMCon;
+            zbcon.Connection = comCon;
             zbcon.RunWorkerCompleted += zbController_RestoreNetwork_RunWorkerCompleted;
             restorePhase = 0;
             // Starting with WorkerAction.None only triggers the completion handler, where phase 0

@@ -88,7 +88,7 @@ namespace AdjustorRZ
             // 表示位置
             editNetResTextBox.Location = new Point(g.X + PLUS, g.Y + PLUS);
             // 表示サイズ
-            editNetResTextBox.Size = new Size(g.Width - 10, g.Height - PLUS);
+            editNetResTextBox.Size = new Size(g.Width - PLUS, g.Height - PLUS);
             // The box is filled from ToString but written back through Text, so both must return
             // the same value.
             editNetResTextBox.Text = SelectedItem.ToString();
