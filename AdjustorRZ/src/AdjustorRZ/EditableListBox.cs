@@ -43,7 +43,7 @@ namespace AdjustorRZ
             this.editNetResTextBox.Size = new System.Drawing.Size(0, 0);
             this.editNetResTextBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.editNetResTextBox.BackColor = System.Drawing.Color.Beige;
-            this.editNetResTextBox.Font = new System.Drawing.Font("Varanda", 15F, System.Drawing.FontStyle.Underline, System.Drawing.GraphicsUnit.Pixel);
+            this.editNetResTextBox.Font = new System.Drawing.Font("Verdana", 15F, System.Drawing.FontStyle.Underline, System.Drawing.GraphicsUnit.Pixel);
             this.editNetResTextBox.ForeColor = System.Drawing.Color.Blue;
             this.editNetResTextBox.Text = "";
             this.editNetResTextBox.Hide();
