@@ -257,7 +257,7 @@ namespace FSXBConf
         #region TextBox_EditCell
         private void textBox_EditCell_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Return || e.KeyCode == Keys.Return)
+            if (e.KeyCode == Keys.Return)
                 HideTextEditor();
         }
 

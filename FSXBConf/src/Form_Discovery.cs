@@ -135,9 +135,9 @@ namespace FSXBConf
                 return;
             }
 
-			Dictionary<string, string> pav = workerSender._atReadCollection;
-            if (pav.ContainsKey("BP"))
-                if (pav["BP"] == "OK")
+			Dictionary<string, string> atReadCollection = workerSender._atReadCollection;
+            if (atReadCollection.ContainsKey("BP"))
+                if (atReadCollection["BP"] == "OK")
 				{
 					// Pause before step 2 opens a new connection.
 					System.Threading.Thread.Sleep(800);
@@ -186,10 +186,10 @@ namespace FSXBConf
 			{
 				case 0: // read serial number
 					{
-						Dictionary<string, string> pav = workerSender._atReadCollection;
-						ulong sn = (ulong)UInt32.Parse(pav["SH"],
+						Dictionary<string, string> atReadCollection = workerSender._atReadCollection;
+						ulong sn = (ulong)UInt32.Parse(atReadCollection["SH"],
 							System.Globalization.NumberStyles.HexNumber) << 32;
-						sn += UInt32.Parse(pav["SL"],
+						sn += UInt32.Parse(atReadCollection["SL"],
 							System.Globalization.NumberStyles.HexNumber);
 						// Set before ND is sent, since apiController_ResponseReceived uses this
 						// list for each reply.
